@@ -101,7 +101,8 @@ namespace ZalneNexBalance
         public static void LabelTooltip(string guid, ItemDrop.ItemData item, bool crafting, ref string result)
         {
             KeyValuePair<string, string> credit;
-            if (!WmatLoaded && Credits.TryGetValue(item.m_shared, out credit) && credit.Key == guid)
+            // The assembly scan comes last, so an uncredited item's tooltip costs one look-up.
+            if (Credits.TryGetValue(item.m_shared, out credit) && credit.Key == guid && !WmatLoaded)
                 result += "\n" + credit.Value;
         }
     }
