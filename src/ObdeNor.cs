@@ -24,9 +24,8 @@ namespace ObdeNor
         [HarmonyPriority(Priority.Low)]
         static void Postfix(ObjectDB __instance)
         {
-            ObjectDB db = __instance;
             // The catch keeps a failure here from propagating out of ObjectDB.Awake.
-            try { ModSplit.Shell("zalnenex.drinks", DrinksPlugin.Log, __instance, delegate { FunDrinks.Apply(db); }); }
+            try { ModSplit.Shell("zalnenex.drinks", DrinksPlugin.Log, __instance, delegate { FunDrinks.Apply(__instance); }); }
             catch (Exception ex) { DrinksPlugin.Log.LogWarning("Fun drinks could not be registered (ZalneNexTweaks will): " + ex); }
         }
     }
@@ -38,8 +37,7 @@ namespace ObdeNor
         [HarmonyPriority(Priority.Low)]
         static void Postfix(ObjectDB __instance)
         {
-            ObjectDB db = __instance;
-            try { ModSplit.Shell("zalnenex.drinks", DrinksPlugin.Log, __instance, delegate { FunDrinks.Apply(db); }); }
+            try { ModSplit.Shell("zalnenex.drinks", DrinksPlugin.Log, __instance, delegate { FunDrinks.Apply(__instance); }); }
             catch (Exception ex) { DrinksPlugin.Log.LogWarning("Fun drinks could not be registered (ZalneNexTweaks will): " + ex); }
         }
     }
@@ -52,12 +50,11 @@ namespace ObdeNor
         [HarmonyPriority(Priority.Low)]
         static void Postfix(ZNetScene __instance)
         {
-            ZNetScene scene = __instance;
             try
             {
                 ModSplit.Shell("zalnenex.drinks", DrinksPlugin.Log, null, delegate
                 {
-                    FunDrinks.RegisterScene(scene);
+                    FunDrinks.RegisterScene(__instance);
                     // Covers an ObjectDB that already exists when the scene wakes; when there is
                     // none yet, the ObjectDB Awake postfix applies the drinks later.
                     if (ObjectDB.instance != null) FunDrinks.Apply(ObjectDB.instance);
